@@ -117,6 +117,8 @@ namespace Obratia
 
         public void closeApp(object sender, CancelEventArgs e)
         {
+            // Mono's Application.Exit raises FormClosing again, so the handler detaches first.
+            updateBox.FormClosing -= closeApp;
             Launcher l = new Launcher();
             l.closeApp(sender, e);
         }
