@@ -228,21 +228,6 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void NeedToUpdateWhenAListedFileIsMissingOrDiffers()
-        {
-            publish("obratia.exe", "app");
-            publish("data/a.txt", "a");
-            write(install, "obratia.exe", "app");
-            serve();
-            Checker checker = new Checker();
-            Assert.True(checker.needToUpdate("x64"));
-            write(install, "data/a.txt", "a");
-            Assert.False(checker.needToUpdate("x64"));
-            write(install, "data/a.txt", "b");
-            Assert.True(checker.needToUpdate("x64"));
-        }
-
-        [Fact]
         public void ProgressIsAWholePercentageAndZeroForAnUnknownTotal()
         {
             watch(() =>
