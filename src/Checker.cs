@@ -49,8 +49,7 @@ namespace Obratia
 
         public bool filesAvailableToRun(String architecture)
         {
-            architecture = Launcher.getBestArchitecture(architecture);
-            return File.Exists(Directory.GetCurrentDirectory() + "\\" + architecture + "\\obratia.exe");
+            return File.Exists(installedPath(Launcher.getBestArchitecture(architecture), "obratia.exe"));
         }
 
         public bool needToUpdate(String architecture)
@@ -72,11 +71,20 @@ namespace Obratia
             foreach (String line in manifest.Split(new Char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 String[] entry = line.TrimEnd('\r').Split(new String[] { "  " }, 2, StringSplitOptions.None);
-                String file = Directory.GetCurrentDirectory() + "\\" + architecture + "\\" + entry[1].Replace('/', '\\');
+                String file = installedPath(architecture, entry[1]);
                 if (!File.Exists(file) || !String.Equals(md5(file), entry[0], StringComparison.OrdinalIgnoreCase))
                     outdated.Add(entry[1]);
             }
             return outdated;
+        }
+
+        /// <summary>
+        /// Where a file of the manifest, given by its path relative to the architecture folder, is
+        /// installed under the current directory.
+        /// </summary>
+        public static String installedPath(String architecture, String file)
+        {
+            return Directory.GetCurrentDirectory() + "\\" + architecture + "\\" + file.Replace('/', '\\');
         }
 
         private static String md5(String file)

@@ -61,7 +61,7 @@ namespace Obratia
             if (files.Count > 0)
             {
                 String file = files.Dequeue();
-                String path = Directory.GetCurrentDirectory() + "\\" + architecture + "\\" + file.Replace('/', '\\');
+                String path = Checker.installedPath(architecture, file);
                 Directory.CreateDirectory(path.Substring(0, path.LastIndexOf('\\')));
                 client.DownloadFileAsync(new Uri(Checker.updateUrl + architecture + "/" + file), path);
                 return;
