@@ -20,8 +20,8 @@ namespace Obratia
                 return;
 
             using (Graphics graphics = Graphics.FromHwnd(this.Handle))
+            using (GraphicsPath path = new GraphicsPath())
             {
-                GraphicsPath path = new GraphicsPath();
                 Rectangle p = this.ClientRectangle;
                 p.Inflate(-2, -2);
                 path.AddRectangle(p);
