@@ -69,9 +69,7 @@ namespace Obratia
         {
             // When an update is needed, the downloader is given the detected architecture and the
             // app is not launched here.
-            bool needsUpdate = checker.needToUpdate(architecture);
-
-            if (needsUpdate)
+            if (checker.needToUpdate(architecture))
             {
                 downloader.architecture = architecture;
                 downloader.updateApp(false);
@@ -117,13 +115,11 @@ namespace Obratia
         {
             if (!appLoaded)
                 normalLoad();
-            return;
         }
 
         public static void normalLoad()
         {
-            Launcher l = new Launcher();
-            l.launchApp(architecture);
+            new Launcher().launchApp(architecture);
             appLoaded = true;
         }
 
