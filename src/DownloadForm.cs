@@ -7,7 +7,6 @@
  */
 using System.Drawing;
 using System.ComponentModel;
-using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
@@ -60,7 +59,7 @@ namespace Obratia
 
             // Any close, including the title-bar button, ends the application rather than just
             // this window.
-            updateBox.FormClosing += (closeApp);
+            updateBox.FormClosing += closeApp;
 
             updateBox.ShowDialog();
         }
@@ -91,9 +90,7 @@ namespace Obratia
 
             // The image is read from a resource embedded in the executable, so no file on disk is
             // needed.
-            Assembly _assembly = Assembly.GetExecutingAssembly();// Get embedded resource.
-            Stream _imageStream = _assembly.GetManifestResourceStream("Obratia.install.png");
-            updateBox.BackgroundImage = Image.FromStream(_imageStream);
+            updateBox.BackgroundImage = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("Obratia.install.png"));
 
 
             buildBasicForm(600, 330, 0, updateBox.Bottom - 45, 600, 20, 50, 280);
@@ -119,8 +116,7 @@ namespace Obratia
         {
             // Mono's Application.Exit raises FormClosing again, so the handler detaches first.
             updateBox.FormClosing -= closeApp;
-            Launcher l = new Launcher();
-            l.closeApp(sender, e);
+            new Launcher().closeApp(sender, e);
         }
     }
 }
